@@ -1,0 +1,55 @@
+using UnityEngine;
+
+/// <summary>
+/// Sells a powerup for score to a Player-tagged object inside the trigger.
+/// </summary>
+[RequireComponent (typeof(Collider))]
+public class ShopItem : MonoBehaviour
+{
+    [SerializeField]
+    int cost;
+    [SerializeField]
+    Powerup powerup;
+
+    bool interactable;
+    Player interactWith;
+
+    private void OnTriggerEnter(Collider other)
+    {
+        if (other.CompareTag("Player"))
+        {
+            interactable = true;
+            interactWith = other.GetComponent<Player>();
+        }
+    }
+
+    private void OnTriggerExit(Collider other)
+    {
+        if (other.CompareTag("Player"))
+        {
+            interactable = false;
+        }
+    }
+
+    /// <summary>
+    /// Score is deducted whenever it covers cost. The powerup is picked up only if the buyer also
+    /// has a Tank.
+    /// </summary>
+    public bool AttemptBuy()
+    {
+        if(cost <= interactWith.Score.Value)
+        {
+            interactWith.Score.Value -= cost;
+
+            var tank = interactWith.GetComponent<Tank>();
+
+            if (tank != null)
+            {
+                powerup.Pickup(tank);
+            }
+
+            return true;
+        }
+        return false;
+    }
+}
