@@ -118,6 +118,18 @@ public class MultiplayerManager : Singleton<MultiplayerManager>
       return tank;
     }
 
+    /// <summary>
+    /// Fires the tank's selected bullet type from the muzzle along the turret.
+    /// </summary>
+    public Bullet SpawnBullet(Tank tank)
+    {
+        GameObject obj = Instantiate(tank.BulletPrefabs[tank.SelectedBulletType.Value], tank.MuzzlePosition, Quaternion.LookRotation(tank.TowerForward));
+        Bullet bullet = obj.GetComponent<Bullet>();
+        bullet.owner = tank;
+        obj.GetComponent<NetworkObject>().Spawn(destroyWithScene: true);
+        return bullet;
+    }
+
     public NetworkLevelData SpawnLevelData()
     {
         GameObject obj = Instantiate(levelDataPrefab);

@@ -42,6 +42,9 @@ public class NetworkHUD : MonoBehaviour
     public void StartGame(){
         Singleton<MultiplayerManager>.Instance.StartGame();
     }
+    public void LoadNextLevel(){
+        Singleton<MultiplayerManager>.Instance.LoadNextLevel();
+    }
     public void StartNetworkHost()
     {
         Singleton<MultiplayerManager>.Instance.StartHost(int.Parse(portInput.text));

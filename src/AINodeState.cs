@@ -1,0 +1,6 @@
+public enum AINodeState
+{
+    Running,
+    Success,
+    Failure,
+}
