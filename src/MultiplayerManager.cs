@@ -152,8 +152,10 @@ public class MultiplayerManager : Singleton<MultiplayerManager>
     {
         Singleton<LevelManager>.Instance.ClearCurrentLevel();
         // The new seed is pushed before the delayed scene load so every peer generates the same
-        // map. Truncating Ticks to int can give a negative value.
+        // map; only clients hook its change, so the server seeds itself. Truncating Ticks to int
+        // can give a negative value.
         FindObjectOfType<NetworkLevelData>().Seed.Value = (int) DateTime.Now.Ticks;
+        UnityEngine.Random.InitState(FindObjectOfType<NetworkLevelData>().Seed.Value);
         Observable.Timer(TimeSpan.FromSeconds(clientWaitDuration)).Subscribe((x =>
         {
             // The postfix increment advances the level, and the check below reads the new value.
