@@ -56,14 +56,14 @@ public class LobbyTests : GameTest
     {
         JoinLobby join = Lobby<JoinLobby>();
         TMP_InputField joint = Field<TMP_InputField>(join, "jointAddress");
-        joint.text = "10.0.0.5";
+        joint.text = "127.0.0.2";
         Assert.Throws<FormatException>(() => join.FromJointAddress());
-        joint.text = "10.0.0.5:7791";
+        joint.text = "127.0.0.2:7791";
         join.FromJointAddress();
-        Assert.Equal(("10.0.0.5", "7791"), (Field<TMP_InputField>(join, "ipInput").text, Field<TMP_InputField>(join, "portInput").text));
+        Assert.Equal(("127.0.0.2", "7791"), (Field<TMP_InputField>(join, "ipInput").text, Field<TMP_InputField>(join, "portInput").text));
 
         join.JoinGame();
-        Assert.Equal(("10.0.0.5", 7791), (Transport.ConnectAddress, Transport.ConnectPort));
+        Assert.Equal(("127.0.0.2", 7791), (Transport.ConnectAddress, Transport.ConnectPort));
         Assert.True(NetworkManager.Singleton.IsClient && !NetworkManager.Singleton.IsServer);
         Assert.False(Field<Transform>(join, "joinButton").gameObject.activeSelf);
         Assert.True(Field<Transform>(join, "waitingText").gameObject.activeSelf);
@@ -113,7 +113,7 @@ public class NetworkSyncTests : GameTest
     [Fact]
     public void OnAClientLevelDataAndPlayersFollowTheServersValues()
     {
-        MultiplayerManager.Instance.StartClient("10.0.0.5", 7791);
+        MultiplayerManager.Instance.StartClient("127.0.0.2", 7791);
         NetworkLevelData data = Spawn<NetworkLevelData>(Game.LevelDataPrefab, Vector3.zero);
         data.Seed.Value = 1234;
         float drawn = Random.value;

@@ -121,11 +121,11 @@ namespace Unity.Netcode
         public ulong OwnerClientId { get; private set; }
         public bool IsSpawned { get; private set; }
 
-        public void Spawn(bool destroyWithScene = false) => SpawnWithOwnership(NetworkManager.Singleton.LocalClientId, destroyWithScene);
+        public void Spawn(bool destroyWithScene = false) => SpawnFor(NetworkManager.Singleton.LocalClientId, destroyWithScene);
 
-        public void SpawnAsPlayerObject(ulong clientId, bool destroyWithScene = false) => SpawnWithOwnership(clientId, destroyWithScene);
+        public void SpawnAsPlayerObject(ulong clientId, bool destroyWithScene = false) => SpawnFor(clientId, destroyWithScene);
 
-        public void SpawnWithOwnership(ulong clientId, bool destroyWithScene = false)
+        private void SpawnFor(ulong clientId, bool destroyWithScene)
         {
             OwnerClientId = clientId;
             IsSpawned = true;

@@ -44,7 +44,6 @@ namespace UnityEngine.InputSystem
         public static Mouse current { get; internal set; } = new Mouse();
         public Vector2Control position { get; } = new Vector2Control { name = "position" };
         public ButtonControl leftButton { get; } = new ButtonControl { name = "leftButton" };
-        public ButtonControl rightButton { get; } = new ButtonControl { name = "rightButton" };
     }
 
     public enum InputActionType { Value, Button, PassThrough }
@@ -103,7 +102,6 @@ namespace UnityEngine.InputSystem
             return action;
         }
 
-        public InputAction FindAction(string actionNameOrId) => actions.FirstOrDefault(a => a.name == actionNameOrId);
         public void Enable() => actions.ForEach(a => a.Enable());
         public void Disable() => actions.ForEach(a => a.Disable());
     }

@@ -195,7 +195,6 @@ namespace UnityEngine
         public override string name { get => gameObject.name; set => gameObject.name = value; }
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
-        public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public T[] GetComponents<T>() => gameObject.GetComponents<T>();
         public T[] GetComponentsInChildren<T>() => gameObject.GetComponentsInChildren<T>();
         public T GetComponentInChildren<T>() => gameObject.GetComponentInChildren<T>();
@@ -219,7 +218,6 @@ namespace UnityEngine
 
         public Transform parent { get => _parent; set => SetParent(value); }
         public Transform root => _parent == null ? this : _parent.root;
-        public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
         internal List<Transform> ToList() => children.ToList();
@@ -282,7 +280,6 @@ namespace UnityEngine
         }
 
         public void Rotate(Vector3 eulers) => rotation = rotation * Quaternion.Euler(eulers);
-        public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z));
     }
 
     public class Behaviour : Component
@@ -343,9 +340,6 @@ namespace UnityEngine
             if (!coroutine.done) Engine.coroutines.Add(coroutine);
             return coroutine;
         }
-
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopAllCoroutines() => Engine.coroutines.ForEach(c => c.done |= c.owner == this);
     }
 
     public class ScriptableObject : Object

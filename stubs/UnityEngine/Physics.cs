@@ -119,7 +119,6 @@ namespace UnityEngine
     {
         public Vector3 velocity { get; set; }
         public Vector3 angularVelocity { get; set; }
-        public float mass { get; set; } = 1f;
         public bool isKinematic { get; set; }
 
         public void MovePosition(Vector3 position) => transform.position = position;
@@ -132,7 +131,6 @@ namespace UnityEngine
             float falloff = explosionRadius > 0f ? 1f - Mathf.Clamp01((transform.position - explosionPosition).magnitude / explosionRadius) : 1f;
             Vector3 change = offset.normalized * explosionForce * falloff;
             if (mode == ForceMode.Force || mode == ForceMode.Acceleration) change *= Time.fixedDeltaTime;
-            if (mode == ForceMode.Force || mode == ForceMode.Impulse) change /= mass;
             velocity += change;
         }
     }
@@ -173,9 +171,6 @@ namespace UnityEngine
             }
             return found;
         }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = -1) =>
-            Raycast(origin, direction, out _, maxDistance, layerMask);
 
         internal static void Reset() => touching = new HashSet<(Collider, Collider)>();
 
@@ -218,7 +213,6 @@ namespace UnityEngine
         public static void Define(int layer, string name) => names[layer] = name;
 
         public static int NameToLayer(string layerName) => layerName == "Default" ? 0 : Array.IndexOf(names, layerName);
-        public static string LayerToName(int layer) => layer == 0 ? "Default" : names[layer] ?? "";
         public static int GetMask(params string[] layerNames) => layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (mask, l) => mask | 1 << l);
     }
 
