@@ -97,6 +97,25 @@ public class PowerupTests : GameTest
     }
 
     [Fact]
+    public void TurnSpeedReflectionAndShotDelayPowerupsLastTheirDuration()
+    {
+        Hud();
+        Tank tank = Object.Instantiate(Game.PlayerPrefab).GetComponent<Tank>();
+        Powerup Make<T>() where T : Powerup
+        {
+            var go = new GameObject(typeof(T).Name);
+            return go.AddComponent<T>().Set("duration", 1f).Set("model", Game.Child(go, "model", Vector3.zero).transform);
+        }
+        Powerup[] powerups = { Make<TurnSpeedUp>().Set("turnSpeedIncrease", 30f), Make<ReflectionUp>(), Make<ShotDelayDown>() };
+        Engine.Step();
+        foreach (Powerup powerup in powerups) powerup.Pickup(tank);
+        Assert.Equal((80f, 3), (tank.RotateSpeed.Value, tank.MaxReflections.Value));
+        Engine.RunSeconds(1.1f);
+        Assert.Equal((50f, 2), (tank.RotateSpeed.Value, tank.MaxReflections.Value));
+        Assert.All(powerups, powerup => Assert.True(powerup == null));
+    }
+
+    [Fact]
     public void ShopSellsItsPowerupOnlyWhenTheScoreCoversTheCost()
     {
         Hud();
