@@ -149,7 +149,7 @@ namespace UnityEngine
         private static HashSet<(Collider, Collider)> touching = new HashSet<(Collider, Collider)>();
 
         private static IEnumerable<Collider> Colliders(int layerMask) =>
-            Engine.objects.SelectMany(go => go.components).OfType<Collider>().Where(c => c.Live && (layerMask & (1 << c.gameObject.layer)) != 0).ToList();
+            Engine.Components<Collider>().Where(c => c.Live && (layerMask & (1 << c.gameObject.layer)) != 0).ToList();
 
         public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1) =>
             Colliders(layerMask).Where(c => c.OverlapsSphere(position, radius)).ToArray();
@@ -178,7 +178,7 @@ namespace UnityEngine
         // colliders (one a trigger, on different objects) that start or stop overlapping.
         internal static void Simulate()
         {
-            foreach (Rigidbody body in Engine.objects.SelectMany(go => go.components).OfType<Rigidbody>().ToList())
+            foreach (Rigidbody body in Engine.Components<Rigidbody>())
                 if (!body.isKinematic && body.gameObject.activeInHierarchy) body.transform.position += body.velocity * Time.fixedDeltaTime;
 
             List<Collider> all = Colliders(-1).ToList();
