@@ -73,9 +73,8 @@ public class AITaskTankCheckPlayerInLOS : AINode
     {
         Vector3 direction = targetPosition - ownerPosition;
 
-        // The ray length is capped at detectRadius, so scenery further away than that does not
-        // block sight.
-        bool hit = Physics.Raycast(ownerPosition, direction.normalized, out _, Mathf.Min(_detectRadius, direction.magnitude), _layersScenery);
+        // The ray reaches the target, so any scenery in between blocks sight.
+        bool hit = Physics.Raycast(ownerPosition, direction.normalized, out _, direction.magnitude, _layersScenery);
         return !hit;
     }
 }

@@ -141,11 +141,16 @@ public class AITaskTankPatrol : AINode
             Vector3 currentWaypoint = _waypoints[_currentWaypointIndex];
             currentWaypoint = new Vector3(currentWaypoint.x, y, currentWaypoint.z);
 
-            // The path request may finish later. If _path is still null after this call, the
-            // indexing below throws.
+            // The path request may finish later or fail. While _path is still null after this
+            // call, the tank stays where it is.
             if (_path == null)
             {
                 CalculatePath(currentPosition);
+                if (_path == null)
+                {
+                    state = AINodeState.Running;
+                    return state;
+                }
             }
 
             // _currentPathIndex is reset to 0 whenever a new path is requested, so it should stay

@@ -216,7 +216,7 @@ public class AITaskTankShootAtObjectReflecting : AINode
         else
         {
             var t = dot1 / dot2;
-            var tVector = new Vector3(lineVector.x * t, pt.y, lineVector.z * t);
+            var tVector = new Vector3(lineVector.x * t, lineVector.y * t, lineVector.z * t);
             projectPoint = st + tVector;
         }
 

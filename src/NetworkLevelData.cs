@@ -39,7 +39,10 @@ public class NetworkLevelData : NetworkBehaviour
   {
     // A host is both server and client and never subscribed, so only pure clients unhook.
     if(!IsServer&&IsClient)
+    {
       Seed.OnValueChanged -= OnSeedChanged;
+      CurrentLevel.OnValueChanged -= OnLevelChanged;
+    }
     base.OnNetworkDespawn();
   }
 

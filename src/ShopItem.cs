@@ -32,12 +32,12 @@ public class ShopItem : MonoBehaviour
     }
 
     /// <summary>
-    /// Score is deducted whenever it covers cost. The powerup is picked up only if the buyer also
-    /// has a Tank.
+    /// Score is deducted when the buyer is inside the trigger and it covers cost. The powerup is
+    /// picked up only if the buyer also has a Tank.
     /// </summary>
     public bool AttemptBuy()
     {
-        if(cost <= interactWith.Score.Value)
+        if(interactable && cost <= interactWith.Score.Value)
         {
             interactWith.Score.Value -= cost;
 

@@ -9,7 +9,7 @@ public class ShotChange : Powerup
     public override void Apply()
     {
         originalBullet = tank.SelectedBulletType.Value;
-        tank.SelectedBulletType.Value = 1;
+        tank.SelectedBulletType.Value = bulletTypeIndex;
 
         base.Apply();
     }

@@ -63,6 +63,8 @@ public class SimpleTowerControls : MonoBehaviour
             _tank.TowerShoot();
         }
 
+        if (lineRenderer == null) return;
+
         lineRenderer.SetPosition(0, _tank.MuzzlePosition); 
         // The end point is levelled to muzzle height, so the line stays horizontal.
         lineRenderer.SetPosition(1, new Vector3(worldPosPointer.x, _tank.MuzzlePosition.y, worldPosPointer.z));

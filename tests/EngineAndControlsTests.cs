@@ -127,6 +127,7 @@ public class PowerupTests : GameTest
         Tank tank = player.GetComponent<Tank>();
         Player buyer = player.GetComponent<Player>();
         buyer.Score.Value = 3;
+        Assert.False(item.AttemptBuy());
         Engine.Step();
 
         Assert.True(item.AttemptBuy());
@@ -134,6 +135,13 @@ public class PowerupTests : GameTest
         Assert.Equal(15f, tank.ActualSpeed.Value);
         Assert.False(item.AttemptBuy());
         Assert.Equal(0, buyer.Score.Value);
+
+        // Out of the trigger nothing is sold.
+        buyer.Score.Value = 3;
+        player.transform.position = new Vector3(10f, 0f, 0f);
+        Engine.Step();
+        Assert.False(item.AttemptBuy());
+        Assert.Equal(3, buyer.Score.Value);
     }
 }
 
@@ -183,6 +191,14 @@ public class PlayerControlsTests : GameTest
         Assert.True(Vector3.Angle(bullet.transform.forward, tank.TowerForward) < 1f);
         Engine.Step(5);
         Assert.Equal(1, shots);
+
+        // Without an aim line the controls still run without an error.
+        tank.GetComponent<SimpleTowerControls>().lineRenderer = null;
+        var (console, log) = (Console.Out, new System.IO.StringWriter());
+        Console.SetOut(log);
+        Engine.Step();
+        Console.SetOut(console);
+        Assert.DoesNotContain("Exception", log.ToString());
     }
 
     [Fact]

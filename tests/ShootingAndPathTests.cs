@@ -175,20 +175,21 @@ public class BulletPathTests : ArenaTest
 public class PowerupTests : ArenaTest
 {
     [Fact]
-    public void ShotChangeFiresHeavyBulletsUntilItEnds()
+    public void ShotChangeFiresItsBulletTypeUntilItEndsThenTheTanksOwn()
     {
         Tank player = Player(new Vector3(0f, 0f, -8f));
         player.MaxShotDistance.Value = 1f;
+        player.SelectedBulletType.Value = 1;
         var pickup = new GameObject("ShotChange");
         pickup.transform.position = player.transform.position;
         pickup.AddComponent<SphereCollider>().isTrigger = true;
-        pickup.AddComponent<ShotChange>().Set("duration", 1f).Set("model", Game.Child(pickup, "Model", Vector3.zero).transform);
+        pickup.AddComponent<ShotChange>().Set("duration", 1f).Set("bulletTypeIndex", 0).Set("model", Game.Child(pickup, "Model", Vector3.zero).transform);
 
         Engine.RunSeconds(0.5f);
-        Assert.Equal("HeavyBullet(Clone)", Fire(player, Vector3.forward).name);
+        Assert.Equal("Bullet(Clone)", Fire(player, Vector3.forward).name);
         Engine.RunSeconds(0.6f);
         Assert.True(pickup == null);
-        Assert.Equal("Bullet(Clone)", Fire(player, Vector3.forward).name);
+        Assert.Equal("HeavyBullet(Clone)", Fire(player, Vector3.forward).name);
     }
 }
 
@@ -232,19 +233,33 @@ public class PatrolTests : ArenaTest
         Assert.DoesNotContain(path, InWall);
         Assert.DoesNotContain(route, InWall);
     }
+
+    [Fact]
+    public void APatrolWithoutAPathWaitsInPlace()
+    {
+        Tank enemy = Enemy(1, new Vector3(-6f, 0f, 0f), ai: false);
+        var patrol = new AITaskTankPatrol(enemy, (start, end, onComplete) => onComplete(false, null), 1f, 10f, 5f, 3, 5f, null);
+        Assert.Equal(AINodeState.Running, patrol.Evaluate());
+        Engine.Step();
+        Assert.Equal(new Vector3(-6f, 0f, 0f), enemy.transform.position);
+    }
 }
 
 public class StandardEnemyTests : ArenaTest
 {
-    [Fact]
-    public void AStandardEnemyBouncesAShotRoundAWallAtAPlayerInRangeAndPatrolsOnceItIsGone()
+    // The same ground at any height.
+    [Theory]
+    [InlineData(0f)]
+    [InlineData(3f)]
+    public void AStandardEnemyBouncesAShotRoundAWallAtAPlayerInRangeAndPatrolsOnceItIsGone(float y)
     {
         // The wall at x = 2 blocks the straight line; the one along z = -3 bounces a shot down onto the player.
-        Wall(new Vector3(2f, 0f, -9f), new Vector3(1f, 2f, 4f));
-        Wall(new Vector3(0f, 0f, -3f), new Vector3(12f, 2f, 1f));
+        Wall(new Vector3(2f, y, -9f), new Vector3(1f, 2f, 4f));
+        Wall(new Vector3(0f, y, -3f), new Vector3(12f, 2f, 1f));
+        AstarPath.active.center.y = y;
         AstarPath.active.Scan();
-        Tank enemy = Enemy(0, new Vector3(6f, 0f, -8f));
-        Tank player = Player(new Vector3(0f, 0f, -8f));
+        Tank enemy = Enemy(0, new Vector3(6f, y, -8f));
+        Tank player = Player(new Vector3(0f, y, -8f));
         List<Vector3> shots = Shots(enemy);
 
         while (player.ActualLives.Value == 3 && Time.time < 10f) Engine.Step();
@@ -252,7 +267,7 @@ public class StandardEnemyTests : ArenaTest
         Assert.True(Vector3.Angle(shots[0], Vector3.left) > 5f);
 
         // Beyond the forget radius but inside the activate radius.
-        player.transform.position = new Vector3(-9f, 0f, 9f);
+        player.transform.position = new Vector3(-9f, y, 9f);
         int fired = shots.Count;
         Vector3 from = enemy.transform.position;
         Engine.RunSeconds(4f);
