@@ -19,13 +19,13 @@ public class NetworkLevelData : NetworkBehaviour
     {
       // Runs one frame after spawn. The server seeds its own Random directly because only clients
       // hook OnValueChanged.
-      Observable.DelayFrame(Observable.Range(0, 1), 1).Subscribe((x =>
+      Observable.DelayFrame(Observable.Range(0, 1), 1).Subscribe(x =>
       {
-        int num = (int) DateTime.Now.Ticks;
-        Seed.Value = num;
-        OnSeedChanged(0, num);
-      })).AddTo(this);
-      Singleton<LevelManager>.Instance.CurrentLevel.Subscribe((x => CurrentLevel.Value = x)).AddTo(this);
+        int seed = (int) DateTime.Now.Ticks;
+        Seed.Value = seed;
+        OnSeedChanged(0, seed);
+      }).AddTo(this);
+      Singleton<LevelManager>.Instance.CurrentLevel.Subscribe(x => CurrentLevel.Value = x).AddTo(this);
     }
     else if (IsClient)
     {
@@ -49,12 +49,12 @@ public class NetworkLevelData : NetworkBehaviour
   private void OnSeedChanged(int previous, int current)
   {
     Random.InitState(current);
-    Debug.Log((object) string.Format("New seed: {0}", (object) current));
+    Debug.Log(string.Format("New seed: {0}", current));
   }
 
   private void OnLevelChanged(int previous, int current)
   {
     Singleton<LevelManager>.Instance.CurrentLevel.Value = current;
-    Debug.Log((object) string.Format("New level: {0}", (object) current));
+    Debug.Log(string.Format("New level: {0}", current));
   }
 }
