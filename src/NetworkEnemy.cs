@@ -12,7 +12,7 @@ using UnityEngine.Serialization;
 public class NetworkEnemy : NetworkBehaviour
 {
     private Player _player;
-    private Tank _playerTank;
+    private Tank _tank;
     private NetworkTransform _transform;
     public NetworkVariable<float> TowerAngle = new(0f, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Owner);
     public NetworkVariable<int> ActualLives = new(0, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Owner);
@@ -22,27 +22,27 @@ public class NetworkEnemy : NetworkBehaviour
     public override void OnNetworkSpawn()
     {
         _player = GetComponent<Player>();
-        _playerTank = GetComponent<Tank>();
+        _tank = GetComponent<Tank>();
         _transform = GetComponent<NetworkTransform>();
 
         if (IsServer)
         {
-            _playerTank.TankShot.Subscribe((x => ShootServerRpc())).AddTo(this);
-            _playerTank.TowerAngle.Subscribe((x => TowerAngle.Value = x)).AddTo(this);
+            _tank.TankShot.Subscribe(x => ShootServerRpc()).AddTo(this);
+            _tank.TowerAngle.Subscribe(x => TowerAngle.Value = x).AddTo(this);
             // Position and rotation are sent every physics step. Rotation travels as Euler angles
             // and is rebuilt with Quaternion.Euler on clients.
-            _playerTank.FixedUpdateAsObservable().Subscribe((x =>
+            _tank.FixedUpdateAsObservable().Subscribe(x =>
             {
-                TankPosition.Value = _playerTank.transform.position;
-                TankRotation.Value = _playerTank.transform.rotation.eulerAngles;
-            })).AddTo(this);
-            _playerTank.ActualLives.Subscribe((x => ActualLives.Value = x)).AddTo(this);
+                TankPosition.Value = _tank.transform.position;
+                TankRotation.Value = _tank.transform.rotation.eulerAngles;
+            }).AddTo(this);
+            _tank.ActualLives.Subscribe(x => ActualLives.Value = x).AddTo(this);
             // On death, the object is destroyed only after the explosion duration, so the effect
             // can play.
-            _playerTank.State.Where((x => x == Tank.TankState.Dead)).Subscribe((x =>
+            _tank.State.Where(x => x == Tank.TankState.Dead).Subscribe(x =>
             {
-                Observable.Timer(System.TimeSpan.FromSeconds(Singleton<SettingsManager>.Instance.PrivateSettings.Value.explosionSettings.duration)).Subscribe((a => Object.Destroy(_playerTank.gameObject))).AddTo(this);
-            } )).AddTo(this);
+                Observable.Timer(System.TimeSpan.FromSeconds(Singleton<SettingsManager>.Instance.PrivateSettings.Value.explosionSettings.duration)).Subscribe(a => Object.Destroy(_tank.gameObject)).AddTo(this);
+            }).AddTo(this);
         }
         else
         {
@@ -69,32 +69,32 @@ public class NetworkEnemy : NetworkBehaviour
 
     private void OnTowerAngleChanged(float previous, float current)
     {
-        if (_playerTank != null)
-            _playerTank.TowerLookAt(current);
+        if (_tank != null)
+            _tank.TowerLookAt(current);
     }
 
     private void OnActualLivesChanged(int previous, int current)
     {
-        if (_playerTank != null)
-            _playerTank.ActualLives.Value = current;
+        if (_tank != null)
+            _tank.ActualLives.Value = current;
     }
 
     private void OnPositionChanged(Vector3 previous, Vector3 current)
     {
-        if (_playerTank != null)
-            _playerTank.transform.position = current;
+        if (_tank != null)
+            _tank.transform.position = current;
     }
 
     private void OnRotationChanged(Vector3 previous, Vector3 current)
     {
-        if (_playerTank != null)
-            _playerTank.transform.rotation = Quaternion.Euler(current);
+        if (_tank != null)
+            _tank.transform.rotation = Quaternion.Euler(current);
     }
 
     [ServerRpc]
     private void ShootServerRpc()
     {
-        MultiplayerManager.Instance.SpawnBullet(_playerTank);
+        MultiplayerManager.Instance.SpawnBullet(_tank);
     }
 
     /// <summary>
@@ -106,16 +106,16 @@ public class NetworkEnemy : NetworkBehaviour
         if (!IsServer || other.gameObject.tag != "Bullet")
             return;
 
-        Bullet component = other.GetComponent<Bullet>();
-        if (component.owner == null || (Object) component.owner == (Object) _playerTank)
+        Bullet bullet = other.GetComponent<Bullet>();
+        if (bullet.owner == null || bullet.owner == _tank)
             return;
 
-        Player component1 = component.owner.GetComponent<Player>();
+        Player shooter = bullet.owner.GetComponent<Player>();
         // A hit scores reflections plus one, so a bullet that bounced twice gives 3. A shooter
         // without a Player gets nothing.
-        if (component1 != null)
-            component1.Score.Value += component.GetNumReflections() + 1;
+        if (shooter != null)
+            shooter.Score.Value += bullet.GetNumReflections() + 1;
         Destroy(other.gameObject);
-        _playerTank.Damage(1);
+        _tank.Damage(1);
     }
 }
