@@ -145,7 +145,7 @@ public class MultiplayerManager : Singleton<MultiplayerManager>
     {
         Singleton<LevelManager>.Instance.ClearCurrentLevel();
         SpawnLevelData();
-        Observable.Timer(TimeSpan.FromSeconds(clientWaitDuration)).Subscribe((x => _networkManager.SceneManager.LoadScene(Singleton<LevelManager>.Instance.LevelNames[0], LoadSceneMode.Single))).AddTo(this);
+        Observable.Timer(TimeSpan.FromSeconds(clientWaitDuration)).Subscribe(x => _networkManager.SceneManager.LoadScene(Singleton<LevelManager>.Instance.LevelNames[0], LoadSceneMode.Single)).AddTo(this);
     }
 
     public void LoadNextLevel()
@@ -156,21 +156,21 @@ public class MultiplayerManager : Singleton<MultiplayerManager>
         // can give a negative value.
         FindObjectOfType<NetworkLevelData>().Seed.Value = (int) DateTime.Now.Ticks;
         UnityEngine.Random.InitState(FindObjectOfType<NetworkLevelData>().Seed.Value);
-        Observable.Timer(TimeSpan.FromSeconds(clientWaitDuration)).Subscribe((x =>
+        Observable.Timer(TimeSpan.FromSeconds(clientWaitDuration)).Subscribe(x =>
         {
-            // The postfix increment advances the level, and the check below reads the new value.
+            // The increment advances the level, and the check below reads the new value.
             // Reaching MaxLevel resets the level to 0 and shows the win scene. Otherwise the name
             // index wraps over LevelNames.
-            int value = (Singleton<LevelManager>.Instance.CurrentLevel.Value)++;
+            Singleton<LevelManager>.Instance.CurrentLevel.Value++;
             if(Singleton<LevelManager>.Instance.CurrentLevel.Value >= Singleton<LevelManager>.Instance.MaxLevel)
             {
                 Singleton<LevelManager>.Instance.CurrentLevel.Value = 0;
-                ConnectedPlayerCount.Value = 0L;
+                ConnectedPlayerCount.Value = 0;
                 _networkManager.SceneManager.LoadScene(Singleton<LevelManager>.Instance.GameWinLevel, LoadSceneMode.Single);
             }
             else
                 _networkManager.SceneManager.LoadScene(Singleton<LevelManager>.Instance.LevelNames[Singleton<LevelManager>.Instance.CurrentLevel.Value % Singleton<LevelManager>.Instance.LevelNames.Length], LoadSceneMode.Single);
-        })).AddTo(this);
+        }).AddTo(this);
     }
 
     public void Update()
@@ -206,7 +206,7 @@ public class MultiplayerManager : Singleton<MultiplayerManager>
         _transport.ConnectPort = port;
         // Reset before StartHost so connect callbacks raised while starting count from zero.
         Singleton<LevelManager>.Instance.CurrentLevel.Value = 0;
-        ConnectedPlayerCount.Value = 0L;
+        ConnectedPlayerCount.Value = 0;
 
         _networkManager.StartHost();
         StartNetworking();
@@ -218,7 +218,7 @@ public class MultiplayerManager : Singleton<MultiplayerManager>
         _transport.ServerListenPort = port;
         _transport.ConnectPort = port;
         Singleton<LevelManager>.Instance.CurrentLevel.Value = 0;
-        ConnectedPlayerCount.Value = 0L;
+        ConnectedPlayerCount.Value = 0;
 
         _networkManager.StartClient();
         StartNetworking();
@@ -289,23 +289,23 @@ public class MultiplayerManager : Singleton<MultiplayerManager>
         {
           SpawnPlayer(clientID, index++);
         }
-          Observable.Timer(TimeSpan.FromSeconds(clientWaitDuration)).Subscribe((x =>
+          Observable.Timer(TimeSpan.FromSeconds(clientWaitDuration)).Subscribe(x =>
           {
-            List<Vector3> list1 = Singleton<LevelManager>.Instance.CurrentLevelSettings.Value.enemySpawnLocations.Select<Transform, Vector3>((a => a.position)).ToList();
-            List<int> list2 = Singleton<LevelManager>.Instance.CurrentLevelSettings.Value.enemyTypes;
+            List<Vector3> enemySpawnPositions = Singleton<LevelManager>.Instance.CurrentLevelSettings.Value.enemySpawnLocations.Select(a => a.position).ToList();
+            List<int> enemyTypes = Singleton<LevelManager>.Instance.CurrentLevelSettings.Value.enemyTypes;
             Transform[] playerSpawnLocations = Singleton<LevelManager>.Instance.CurrentLevelSettings.Value.playerSpawnLocations;
             // Enemy points are sorted nearest-first to player spawn point 0, then capped.
             // enemyTypes is read in this sorted order, so its i-th entry types the i-th nearest
             // point.
-            List<Vector3> list3 = list1.OrderBy<Vector3, float>((i => (i - playerSpawnLocations[0].position).sqrMagnitude)).Take<Vector3>(MaxEnemyCount).ToList<Vector3>();
-            for (int i = 0; i < list3.Count; i++)
+            List<Vector3> nearestEnemySpawnPositions = enemySpawnPositions.OrderBy(i => (i - playerSpawnLocations[0].position).sqrMagnitude).Take(MaxEnemyCount).ToList();
+            for (int i = 0; i < nearestEnemySpawnPositions.Count; i++)
             {
               // Copied to locals so each delayed spawn captures its own position and type rather
               // than the shared loop variable.
-              Vector3 position = list3[i];
-              int type = list2[i];
-              Observable.Timer(TimeSpan.FromSeconds(EnemySpawnDelay*i)).Subscribe((p => SpawnEnemy(position, type))).AddTo(this);
+              Vector3 position = nearestEnemySpawnPositions[i];
+              int type = enemyTypes[i];
+              Observable.Timer(TimeSpan.FromSeconds(EnemySpawnDelay*i)).Subscribe(p => SpawnEnemy(position, type)).AddTo(this);
             }
-          })).AddTo(this);
+          }).AddTo(this);
     }
 }
