@@ -259,11 +259,11 @@ public class AITaskTankPatrol : AINode
             float steps = _owner.MovementRotateStep;
             if (Mathf.Abs(angle % steps) > epsilon)
             {
-                int y = (int)(360f / steps);
+                int stepCount = (int)(360f / steps);
                 // Rounds the heading to a step index, wraps it into 0..360/steps, and turns it
                 // back into degrees. With steps 45 and angle 30 it gives (round(1.17)+8)%8*45 =
                 // 45.
-                angle = ((Mathf.RoundToInt((float)angle / steps + 0.5f)) + y) % y * steps;
+                angle = ((Mathf.RoundToInt(angle / steps + 0.5f)) + stepCount) % stepCount * steps;
 
                 Vector3 correctionPoint = GetCorrectionPoint(current, next, angle);
                 result.AddLast(correctionPoint);

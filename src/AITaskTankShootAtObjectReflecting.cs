@@ -93,7 +93,6 @@ public class AITaskTankShootAtObjectReflecting : AINode
         // returns.
         ABPath p = ABPath.Construct(_owner.transform.position, targetPos, (path) =>
         {
-            bool finished = path.IsDone() && !path.error;
             var pathRslt = path.vectorPath;
 
             // Point 0 is at the start, so point 1 is the first step toward the target. A shorter
@@ -111,7 +110,6 @@ public class AITaskTankShootAtObjectReflecting : AINode
         Vector3 pathFoundNormalized = (targetPos - ownerPos).normalized;
         Vector3 nav = (pathfoundPos - ownerPos).normalized;
         var checkDirections = new List<(Quaternion direction, Vector3 dirNorm, float distance, string title)>();
-        var bisecDir = Quaternion.Euler(Vector3.up * 90);
         var fwd = Quaternion.LookRotation(_owner.TowerForward, Vector3.up);
         var pathFoundDir = Quaternion.LookRotation(pathFoundNormalized, Vector3.up);
         var nvdir = Quaternion.LookRotation(nav, Vector3.up);
@@ -220,8 +218,6 @@ public class AITaskTankShootAtObjectReflecting : AINode
             projectPoint = st + tVector;
         }
 
-        var evaluate = (pt - projectPoint).magnitude;
-
-        return evaluate;
+        return (pt - projectPoint).magnitude;
     }
 }

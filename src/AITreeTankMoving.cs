@@ -75,7 +75,6 @@ public class AITreeTankMoving : AITree
             ABPath p = ABPath.Construct(start, end, (path) =>
             {
                 bool finished = path.IsDone() && !path.error;
-                var pathRslt = path.vectorPath;
 
                 onComplete(finished, path.vectorPath.ToArray());
             });

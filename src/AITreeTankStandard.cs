@@ -80,7 +80,6 @@ public class AITreeTankStandard : AITree
             ABPath p = ABPath.Construct(start, end, (path) =>
             {
                 bool finished = path.IsDone() && !path.error;
-                var pathRslt = path.vectorPath;
 
                 onComplete(finished, path.vectorPath.ToArray());
             });
