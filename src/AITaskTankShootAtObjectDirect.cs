@@ -66,27 +66,26 @@ public class AITaskTankShootAtObjectDirect : AINode
 
     private void CalculateBestDirection(Vector3 targetPos)
     {
-        Vector3 shootDirection;
+        Vector3 targetPosition;
         Vector3 ownerPos = _owner.transform.position;
         Vector3 dir = (targetPos - ownerPos).normalized;
 
         // direct
-        var shootDir = dir;
-        var direction = Quaternion.LookRotation(shootDir, Vector3.up);
-        List<(Quaternion direction, Vector3 shootDirection, float projectileSpeed, string targetName)> options = new() { (direction, shootDir, float.MaxValue, "Target") };
+        var direction = Quaternion.LookRotation(dir, Vector3.up);
+        List<(Quaternion direction, Vector3 shootDirection, float distance, string targetName)> options = new() { (direction, dir, float.MaxValue, "Target") };
 
-        (Quaternion direction, Vector3 shootDirection, float projectileSpeed, string targetName) selected = options.First();
+        (Quaternion direction, Vector3 shootDirection, float distance, string targetName) selected = options.First();
 
         // The aim point lies 5 units from the owner along the chosen direction, not at the target
         // itself.
-        shootDirection = ownerPos + selected.shootDirection * 5f;
+        targetPosition = ownerPos + selected.shootDirection * 5f;
 
-        Debug.Log($"Shooting at {selected.targetName} with {selected.projectileSpeed}");
+        Debug.Log($"Shooting at {selected.targetName} with {selected.distance}");
 
         // Stored on this node, so only this task's lookups see it, and it persists between shots.
-        SetData(AimTargetTitle, shootDirection);
-        Debug.DrawLine(ownerPos, shootDirection, Color.green);
-        _owner.TowerLookAt(shootDirection);
+        SetData(AimTargetTitle, targetPosition);
+        Debug.DrawLine(ownerPos, targetPosition, Color.green);
+        _owner.TowerLookAt(targetPosition);
         _owner.TowerShoot();
 
         _waitCounter = 0f;
