@@ -13,16 +13,16 @@ public class LevelScore : MonoBehaviour
     {
         scorePanels = new List<GameObject>();
 
-        foreach (Transform gameObject in this.transform)
+        foreach (Transform child in this.transform)
         {
-            scorePanels.Add(gameObject.gameObject);
+            scorePanels.Add(child.gameObject);
         }
         scoreLabels = new List<TextMeshProUGUI>(GetComponentsInChildren<TextMeshProUGUI>());
         scoreLabels[0].text = Singleton<MultiplayerManager>.Instance.PlayerScore.ToString();
 
         for (int i = 0; i < 4; i++)
         {
-            scorePanels[i].SetActive(i == 0 ? true : false);
+            scorePanels[i].SetActive(i == 0);
         }
     }
 
