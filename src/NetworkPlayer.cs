@@ -11,8 +11,8 @@ public class NetworkPlayer : NetworkBehaviour
     public NetworkVariable<int> Score = new NetworkVariable<int>();
     public NetworkVariable<float> TowerAngle = new NetworkVariable<float>(0.0f, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Owner);
     public NetworkVariable<int> ActualLives = new NetworkVariable<int>(0, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Owner);
-    public NetworkVariable<Vector3> TankPosition = new NetworkVariable<Vector3>(new Vector3(0.0f, 0.0f, 0.0f), NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Owner);
-    public NetworkVariable<Vector3> TankRotation = new NetworkVariable<Vector3>(new Vector3(0.0f, 0.0f, 0.0f), NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Owner);
+    public NetworkVariable<Vector3> TankPosition = new NetworkVariable<Vector3>(Vector3.zero, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Owner);
+    public NetworkVariable<Vector3> TankRotation = new NetworkVariable<Vector3>(Vector3.zero, NetworkVariableReadPermission.Everyone, NetworkVariableWritePermission.Owner);
 
     // These components are attached in the display prefab, they are retrieved on OnNetworkSpawn to prevent null reference issues
     private Player _player;
