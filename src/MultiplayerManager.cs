@@ -154,8 +154,9 @@ public class MultiplayerManager : Singleton<MultiplayerManager>
         // The new seed is pushed before the delayed scene load so every peer generates the same
         // map; only clients hook its change, so the server seeds itself. Truncating Ticks to int
         // can give a negative value.
-        FindObjectOfType<NetworkLevelData>().Seed.Value = (int) DateTime.Now.Ticks;
-        UnityEngine.Random.InitState(FindObjectOfType<NetworkLevelData>().Seed.Value);
+        NetworkLevelData levelData = FindObjectOfType<NetworkLevelData>();
+        levelData.Seed.Value = (int) DateTime.Now.Ticks;
+        UnityEngine.Random.InitState(levelData.Seed.Value);
         Observable.Timer(TimeSpan.FromSeconds(clientWaitDuration)).Subscribe(x =>
         {
             // The increment advances the level, and the check below reads the new value.
